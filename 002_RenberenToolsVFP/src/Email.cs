@@ -197,6 +197,11 @@ namespace Renberen.Tools.VFP
                         builder.TextBody = Corpo;
                     }
 
+                    if (!string.IsNullOrEmpty(varquivohtmlcorpo))
+                    {
+                        builder.HtmlBody = File.ReadAllText(varquivohtmlcorpo);
+                    }
+
                     if (!string.IsNullOrEmpty(vanexo))
                     {
                         // Each path goes to MimeKit unchanged, with no trimming, so a path after
@@ -246,8 +251,8 @@ namespace Renberen.Tools.VFP
                         message.Headers.Add("Disposition-Notification-To", Remetente);
                     }
 
-                    // Priority
-                    message.Priority = (MessagePriority)vprioridade;
+                    // Priority: 0-normal, 1-baixa, 2-alta
+                    message.Priority = vprioridade == 1 ? MessagePriority.NonUrgent : vprioridade == 2 ? MessagePriority.Urgent : MessagePriority.Normal;
 
                     message.Body = builder.ToMessageBody();
 

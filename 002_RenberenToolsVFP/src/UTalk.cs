@@ -1,5 +1,6 @@
 using Renberen.Tools.VFP.Models.UTalk;
 using Newtonsoft.Json;
+using System;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
@@ -156,6 +157,11 @@ namespace Renberen.Tools.VFP
         }
 
 
+        /// <summary>
+        /// Base address of the API; the UTALK_URL environment variable replaces it when set.
+        /// </summary>
+        private static string UrlBase => Environment.GetEnvironmentVariable("UTALK_URL") ?? "https://app-utalk.umbler.com";
+
         public UTalk()
         {
             _httpClient = new HttpClient();
@@ -167,7 +173,7 @@ namespace Renberen.Tools.VFP
         /// </summary>
         public void EnviarMensagem()
         {
-            var url = $"https://app-utalk.umbler.com/api/v1/messages/simplified/";
+            var url = $"{UrlBase}/api/v1/messages/simplified/";
 
             var mensagem = new MensagemUTalk
             {
@@ -234,7 +240,7 @@ namespace Renberen.Tools.VFP
         public void EncerrarChatMensagem(string chatId)
         {
             // chatId and OrganizacaoId are put into the URL without escaping.
-            var url = $"https://app-utalk.umbler.com/api/v1/chats/{chatId}/?organizationId={_organizacaoId}";
+            var url = $"{UrlBase}/api/v1/chats/{chatId}/?organizationId={_organizacaoId}";
 
             var statusChat = new EncerrarChat
             {
