@@ -62,6 +62,20 @@ namespace Renberen.Testes
             Assert.Equal(MessagePriority.Urgent, mensagem.Priority);
         }
 
+        [Fact]
+        public void EnviarDeNovoDepoisDeCorrigirOErro()
+        {
+            var email = NovoEmail();
+            email.Conta = "";
+            Assert.Throws<Exception>(() => email.Enviar());
+
+            email.Conta = "teste@renberen.local";
+            email.Anexo = Arquivo(".txt", "boleto") + "; " + Arquivo(".txt", "nota fiscal") + ";";
+            Assert.Equal(1, email.Enviar());
+            Assert.Equal(0, email.ErroCodigo);
+            Assert.Equal(2, Recebida(email.Assunto).Attachments.Count());
+        }
+
         [Theory]
         [InlineData(0, MessagePriority.Normal)]
         [InlineData(1, MessagePriority.NonUrgent)]

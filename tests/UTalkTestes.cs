@@ -36,6 +36,10 @@ namespace Renberen.Testes
             utalk.EnviarMensagem();
             Assert.Equal(1, utalk.Retorno);
             Assert.Equal(chatId, utalk.ChatId);
+
+            utalk.Mensagem = null;
+            utalk.EnviarMensagem();
+            Assert.Equal(1, utalk.Retorno);
         }
 
         [Fact]
@@ -47,6 +51,26 @@ namespace Renberen.Testes
             Assert.Equal(0, utalk.Retorno);
             Assert.Equal("Token de acesso inválido.", utalk.RetornoMensagem);
             Assert.Equal("", utalk.ChatId);
+        }
+
+        [Fact]
+        public void ErroSemCorpoJsonMostraOStatus()
+        {
+            var urlBase = Environment.GetEnvironmentVariable("UTALK_URL");
+            Environment.SetEnvironmentVariable("UTALK_URL", urlBase + "/inexistente");
+            try
+            {
+                var utalk = NovoUTalk();
+                utalk.EnviarMensagem();
+
+                Assert.Equal(0, utalk.Retorno);
+                Assert.Equal("404 Not Found", utalk.RetornoMensagem);
+                Assert.Equal("", utalk.ChatId);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UTALK_URL", urlBase);
+            }
         }
 
         [Fact]

@@ -36,8 +36,7 @@ namespace Renberen.Tools.VFP
         private string vimagem;
         private string vimagemid;
         /// <summary>
-        /// Set by the validation steps and by the catch block; it is never reset, so a failed call
-        /// leaves a nonzero code that makes every later Enviar on the same instance throw.
+        /// Set by the validation steps and by the catch block; each Enviar starts it again at zero.
         /// </summary>
         private int verrocodigo;
         private string verromensagem = "";
@@ -99,6 +98,9 @@ namespace Renberen.Tools.VFP
         [Description("Envia o Email Versão Anterior")]
         public int Enviar()
         {
+            verrocodigo = 0;
+            verromensagem = "";
+
             // The checks do not stop at the first failure, so when several fail the last one wins,
             // e.g. a missing account and a zero port report 400.
             if (string.IsNullOrEmpty(vconta))
@@ -204,12 +206,14 @@ namespace Renberen.Tools.VFP
 
                     if (!string.IsNullOrEmpty(vanexo))
                     {
-                        // Each path goes to MimeKit unchanged, with no trimming, so a path after
-                        // "; " keeps its leading space. An empty piece from a trailing ";" is
-                        // passed in as well.
+                        // Each path is trimmed, and empty pieces, such as the one after a trailing
+                        // ";", are skipped.
                         foreach (var anexo_unico in vanexo.Split(';'))
                         {
-                            builder.Attachments.Add(anexo_unico);
+                            if (!string.IsNullOrEmpty(anexo_unico.Trim()))
+                            {
+                                builder.Attachments.Add(anexo_unico.Trim());
+                            }
                         }
                     }
 
@@ -218,8 +222,8 @@ namespace Renberen.Tools.VFP
                         string[] arquivos = vimagem.Split(';');
                         // ImagemId must be set whenever Imagem is; the two lists are paired by
                         // position, and the i-th id becomes the Content-ID the HTML body refers
-                        // to.
-                        string[] arquivos_ids = vimagemid.Split(';');
+                        // to. An unset ImagemId counts as no ids at all.
+                        string[] arquivos_ids = vimagemid?.Split(';') ?? new string[0];
 
                         if (arquivos.Length != arquivos_ids.Length)
                         {
@@ -277,9 +281,9 @@ namespace Renberen.Tools.VFP
             }
             catch (Exception exc)
             {
-                // Replaces any validation code such as 1000 with the value
-                // Marshal.GetExceptionCode returns here.
-                verrocodigo = Marshal.GetExceptionCode();
+                // A validation code such as 1000 is kept; any other failure stores the HResult of
+                // the caught exception.
+                verrocodigo = verrocodigo > 0 ? verrocodigo : exc.HResult;
                 verromensagem = exc.Message;
 
                 // The rethrow keeps only the message text; the original exception and its stack

@@ -202,10 +202,10 @@ namespace Renberen.Tools.VFP
                 var contentResquest = new MultipartFormDataContent();
                 var arquivoRequest = new ByteArrayContent(File.ReadAllBytes(_arquivo));
                 contentResquest.Add(arquivoRequest, "file", Path.GetFileName(_arquivo));
-                contentResquest.Add(new StringContent(_doTelefone), "fromPhone");
-                contentResquest.Add(new StringContent(_paraTelefone), "toPhone");
-                contentResquest.Add(new StringContent(_organizacaoId), "organizationId");
-                contentResquest.Add(new StringContent(_mensagem), "message");
+                contentResquest.Add(new StringContent(_doTelefone ?? ""), "fromPhone");
+                contentResquest.Add(new StringContent(_paraTelefone ?? ""), "toPhone");
+                contentResquest.Add(new StringContent(_organizacaoId ?? ""), "organizationId");
+                contentResquest.Add(new StringContent(_mensagem ?? ""), "message");
                 // The string "false" mirrors skipReassign = false in the JSON variant.
                 contentResquest.Add(new StringContent("false"), "skipReassign");
 
@@ -225,11 +225,18 @@ namespace Renberen.Tools.VFP
             else
             {
                 // The error body is expected to be a problem-details object; its detail text
-                // becomes RetornoMensagem.
-                var result = JsonConvert.DeserializeObject<Error>(responseContent);
+                // becomes RetornoMensagem. An empty or non-JSON body gives the HTTP status instead.
+                Error result = null;
+                try
+                {
+                    result = JsonConvert.DeserializeObject<Error>(responseContent);
+                }
+                catch (JsonException)
+                {
+                }
                 _chatId = "";
                 _retorno = 0;
-                _retornoMensagem = result.detail;
+                _retornoMensagem = result?.detail ?? $"{(int)response.StatusCode} {response.ReasonPhrase}";
             }
         }
 
