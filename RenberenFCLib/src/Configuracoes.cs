@@ -68,7 +68,7 @@ namespace Renberen.FC.Lib
             {
                 // A file holding only the JSON literal null deserializes to null without throwing,
                 // so callers can receive null here.
-                return JsonConvert.DeserializeObject<Configuracoes>(File.ReadAllText(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + fileJson));
+                return JsonConvert.DeserializeObject<Configuracoes>(File.ReadAllText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + fileJson));
             }
             catch(Exception)
             {

@@ -167,9 +167,9 @@ namespace Renberen.Tools.VFP
 
                             foreach (var dest_unico in dest)
                             {
-                                if (!string.IsNullOrEmpty(dest_unico.ToString().Trim()))
+                                if (!string.IsNullOrEmpty(dest_unico.Trim()))
                                 {
-                                    destinos.Add(InternetAddress.Parse(dest_unico.ToString().Trim()));
+                                    destinos.Add(InternetAddress.Parse(dest_unico.Trim()));
                                 }
                             }
                         }
@@ -183,7 +183,7 @@ namespace Renberen.Tools.VFP
                     {
                         // A single recipient gets the display name only when DestinatarioNome is
                         // set; otherwise the raw text is parsed as an address.
-                        message.To.Add(string.IsNullOrEmpty(vdestinatarionome) ? MimeKit.InternetAddress.Parse(Destinatario) : new MimeKit.MailboxAddress(DestinatarioNome, Destinatario));
+                        message.To.Add(string.IsNullOrEmpty(vdestinatarionome) ? InternetAddress.Parse(Destinatario) : new MailboxAddress(DestinatarioNome, Destinatario));
                     }
 
                     message.Subject = Assunto;

@@ -199,17 +199,17 @@ namespace Renberen.Tools.VFP
             }
             else
             {
-                var contentResquest = new MultipartFormDataContent();
+                var contentRequest = new MultipartFormDataContent();
                 var arquivoRequest = new ByteArrayContent(File.ReadAllBytes(_arquivo));
-                contentResquest.Add(arquivoRequest, "file", Path.GetFileName(_arquivo));
-                contentResquest.Add(new StringContent(_doTelefone ?? ""), "fromPhone");
-                contentResquest.Add(new StringContent(_paraTelefone ?? ""), "toPhone");
-                contentResquest.Add(new StringContent(_organizacaoId ?? ""), "organizationId");
-                contentResquest.Add(new StringContent(_mensagem ?? ""), "message");
+                contentRequest.Add(arquivoRequest, "file", Path.GetFileName(_arquivo));
+                contentRequest.Add(new StringContent(_doTelefone ?? ""), "fromPhone");
+                contentRequest.Add(new StringContent(_paraTelefone ?? ""), "toPhone");
+                contentRequest.Add(new StringContent(_organizacaoId ?? ""), "organizationId");
+                contentRequest.Add(new StringContent(_mensagem ?? ""), "message");
                 // The string "false" mirrors skipReassign = false in the JSON variant.
-                contentResquest.Add(new StringContent("false"), "skipReassign");
+                contentRequest.Add(new StringContent("false"), "skipReassign");
 
-                response = _httpClient.PostAsync(url, contentResquest).Result;
+                response = _httpClient.PostAsync(url, contentRequest).Result;
             }
 
             var responseContent = response.Content.ReadAsStringAsync().Result;
